@@ -1,9 +1,7 @@
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using ULTRAKILL.Portal;
 using PluginConfig.API;

@@ -31,13 +31,6 @@ namespace BepInEx
     }
 }
 
-namespace BepInEx.Configuration
-{
-    public class ConfigFile
-    {
-    }
-}
-
 namespace BepInEx.Logging
 {
     public class ManualLogSource
